@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using SelbeRio.Interface.Utils;
 using SelbeRio.Interface.DRM.Api;
-using SelbeRio.Data.DRM;
 using System;
 using SelbeRio.Events;
 
@@ -128,10 +127,10 @@ namespace SelbeRio.Interface.VirtualRevista
                 List<PageDefinition> pagesToRemove = new List<PageDefinition>();
                 foreach (PageDefinition pageDef in pages)
                 {
-                    // This compares an int to a PageDefinition and relies on an operator defined
-                    // on PageDefinition. Matching entries are collected first, because removing
-                    // them while enumerating pages would throw.
-                    if (maxPageToDisplayInDemo > pageDef)
+                    // A spread whose first page lies past the demo's last page is removed.
+                    // Matching entries are collected first, because removing them while
+                    // enumerating pages would throw.
+                    if (pageDef.pageNumbers[0] > maxPageToDisplayInDemo)
                     {
                         pagesToRemove.Add(pageDef);
                     }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Assets.Scripts.Book;
-using SelbeRio.Data.IO;
 using SelbeRio.Events;
 using SelbeRio.Interface.UI;
+using SelbeRio.Interface.Utils;
 using SelbeRio.Interface.Video;
 using SelbeRio.Interface.VirtualRevista.Areas;
 using SelbeRio.Interface.VirtualRevista.Areas.Metadata;
