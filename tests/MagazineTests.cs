@@ -66,8 +66,10 @@ namespace Tests
         [Fact]
         public void J3_TypedPageSnapsToTheLeftPageAndClamps()
         {
-            Open();
+            int changedTo = 0;
+            Open(() => Revista.PageChanged += page => changedTo = page);
             Assert.Contains("page 6 | spread 6-7", Do("type 7"));
+            Assert.Equal(6, changedTo);
             Assert.Contains("page 8 | spread 8-9", Do("type 99"));
             Assert.Contains("page 2 | spread 2-3", Do("type 7", "type abc"));
             Assert.Contains("page 2 | spread 2-3", Do("type 7", "type "));
@@ -112,9 +114,9 @@ namespace Tests
         public void J5_PreviewsStayBlockedWhileTheContentsAreOpenAndHalfASecondAfter()
         {
             Open();
-            Assert.Contains("preview off", Do("click OpenContents", "enter Page1", "exit Page1"));
-            Assert.Contains("preview off", Do("click CloseContents", "wait 0.4", "enter Page1", "exit Page1"));
-            Assert.Contains("preview 2_1", Do("wait 0.2", "enter Page1"));
+            Assert.Contains("preview off", Do("click OpenContents", "enter Page1"));
+            Assert.Contains("preview off", Do("exit Page1", "click CloseContents", "wait 0.4", "enter Page1"));
+            Assert.Contains("preview 2_1", Do("exit Page1", "wait 0.2", "enter Page1"));
         }
 
         [Fact]
