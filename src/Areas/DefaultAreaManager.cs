@@ -8,7 +8,6 @@ namespace SelbeRio.Interface.VirtualRevista.Areas
     public class DefaultAreaManager : MonoBehaviour
     {
         public string metadataLocationInResources = "areas/";
-        private readonly List<GameObject> areaObjects = new List<GameObject>();
 
         /// <summary>The areas of the spread that starts at the page, or null when it has none.</summary>
         public VirtualRevistAreas LoadPageMetadata(int page)
@@ -19,9 +18,9 @@ namespace SelbeRio.Interface.VirtualRevista.Areas
 
         public ClickablePageArea[] CreatePageAreas(VirtualRevistAreas data)
         {
-            foreach (GameObject areaObject in areaObjects)
-                Destroy(areaObject);
-            areaObjects.Clear();
+            // The last spread's area objects are the children of this manager.
+            foreach (Transform areaTransform in transform)
+                Destroy(areaTransform.gameObject);
 
             List<ClickablePageArea> pageAreas = new List<ClickablePageArea>();
             foreach (VirtualRevistAreas.Area area in data.areas)
@@ -35,7 +34,6 @@ namespace SelbeRio.Interface.VirtualRevista.Areas
 
                 ClickablePageArea pageArea = areaObject.AddComponent<ClickablePageArea>();
                 pageArea.metadata = area.metadata;
-                areaObjects.Add(areaObject);
                 pageAreas.Add(pageArea);
             }
             return pageAreas.ToArray();
