@@ -313,7 +313,7 @@ namespace SelbeRio.Interface.VirtualRevista
             try
             {
                 // Paging goes through the text field, so a change to the input's clamp or parity
-                // rules also changes button paging. A parse failure is caught and ignored.
+                // rules also changes button paging. A failure is caught and logged.
                 int pageNr = int.Parse(pageNumberField.text);
                 pageNr -= 2;
                 pageNumberField.text = pageNr.ToString();
@@ -321,7 +321,7 @@ namespace SelbeRio.Interface.VirtualRevista
             }
             catch (Exception ex)
             {
-                ex.GetType();
+                Debug.LogException(ex);
             }
         }
 
@@ -344,7 +344,7 @@ namespace SelbeRio.Interface.VirtualRevista
             }
             catch (Exception ex)
             {
-                ex.GetType();
+                Debug.LogException(ex);
             }
         }
         

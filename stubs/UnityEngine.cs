@@ -193,6 +193,7 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        public static void LogException(Exception exception) => Console.WriteLine("Exception: " + exception);
     }
 
     public class Sprite : Object

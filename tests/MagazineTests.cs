@@ -229,7 +229,9 @@ namespace Tests
         {
             Open();
             Assert.Contains("documentaries none", Magazine.Screen());
-            Assert.Contains("documentaries DocumentaryLeft", Do("type 6"));
+            Assert.Contains("documentaries DocumentaryRight", Do("type 6"));
+            Assert.Equal("scene VideoPlayer | movie c1p7.mp4, back to Revista", Do("click DocumentaryRight"));
+            Open();
             Assert.Equal("scene VideoPlayer | movie c1p4.mp4, back to Revista", Do("type 4", "click DocumentaryLeft"));
             Assert.Equal((1, 4), (BookManager.BookIndex, BookManager.LastSavedPage));
             Assert.Contains("page 4 | spread 4-5", Open());

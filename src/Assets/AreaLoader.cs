@@ -71,9 +71,8 @@ namespace SelbeRio.Interface.VirtualRevista.Assets
         {
             if (type == MouseEventType.DOWN)
             {
-                // The button's index picks the left (0) or right (1) documentary. The list below
-                // is not padded, so when only the right page has a documentary, the right button's
-                // index is out of range.
+                // The button's index picks the left (0) or right (1) documentary. When only the
+                // right page has one, the list holds an empty left entry before it.
                 int documentarIndex = System.Array.IndexOf(documentaryButtons, target);
 
                 BookManager.BookIndex = bookIndex;
@@ -101,7 +100,6 @@ namespace SelbeRio.Interface.VirtualRevista.Assets
         {
             revista.PageChanged += OnPageChanged;
             revista.DetailedViewEnabled += OnDetailedViewToggled;
-            // The DemoReached subscription is not removed in UnsubscribeFromEvents.
             revista.DemoReached += DemoReached;
             buyBox.ElementClosed += OnBuyBoxClosed;
         }
@@ -115,6 +113,7 @@ namespace SelbeRio.Interface.VirtualRevista.Assets
         {
             revista.PageChanged -= OnPageChanged;
             revista.DetailedViewEnabled -= OnDetailedViewToggled;
+            revista.DemoReached -= DemoReached;
             buyBox.ElementClosed -= OnBuyBoxClosed;
         }
 
@@ -171,6 +170,7 @@ namespace SelbeRio.Interface.VirtualRevista.Assets
             }
             else if (rightPageTextAsset != null)
             {
+                loadedDocumentaries.Add("");
                 loadedDocumentaries.Add(rightPageTextAsset.name);
                 Debug.Log($"Found resource on page {pageNumber + 1}: {rightPageTextAsset.name}");
             }
