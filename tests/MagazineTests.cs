@@ -46,7 +46,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_OpensOnTheFirstSpreadAndTellsLateHandlers()
+        public void OpensOnTheFirstSpreadAndTellsLateHandlers()
         {
             int calls = 0;
             Assert.Contains("page 2 | spread 2-3", Open(() => Revista.Initialized += () => calls++));
@@ -56,7 +56,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_ButtonsAndClickedObjectsStepTwoPagesClampedAtTheStart()
+        public void ButtonsAndClickedObjectsStepTwoPagesClampedAtTheStart()
         {
             Open();
             Assert.Contains("page 6 | spread 6-7", Do("click NextButton", "click Next"));
@@ -64,7 +64,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_TypedPageSnapsToTheLeftPageAndClamps()
+        public void TypedPageSnapsToTheLeftPageAndClamps()
         {
             int changedTo = 0;
             Open(() => Revista.PageChanged += page => changedTo = page);
@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_ChapterButtonsJumpToTheNearestChapterAndStopAtTheEnds()
+        public void ChapterButtonsJumpToTheNearestChapterAndStopAtTheEnds()
         {
             Open();
             Assert.Contains("page 2 |", Do("click PrevChapter"));
@@ -91,7 +91,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_WithoutChaptersTheChapterButtonsHide()
+        public void WithoutChaptersTheChapterButtonsHide()
         {
             Open(() => Revista.chapterPageNumbers = new int[0]);
             Assert.Equal("nothing named NextChapter is shown", Do("click NextChapter"));
@@ -99,7 +99,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_ContentsOpenAPageAndClose()
+        public void ContentsOpenAPageAndClose()
         {
             bool? shown = null;
             Open(() => Revista.ContentHandler += show => shown = show);
@@ -111,7 +111,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_PreviewsStayBlockedWhileTheContentsAreOpenAndHalfASecondAfter()
+        public void PreviewsStayBlockedWhileTheContentsAreOpenAndHalfASecondAfter()
         {
             Open();
             Assert.Contains("preview off", Do("click OpenContents", "enter Page1"));
@@ -120,7 +120,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_CachesTheSpreadAndItsNeighboursButNeverIndexZeroAsANeighbour()
+        public void CachesTheSpreadAndItsNeighboursButNeverIndexZeroAsANeighbour()
         {
             Open();
             Assert.Equal(new[] { true, true, true, false }, Revista.pages.Select(p => p.page != null));
@@ -131,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_SpritesComeFromTheAtlasWhenOneIsUsed()
+        public void SpritesComeFromTheAtlasWhenOneIsUsed()
         {
             Open(() =>
             {
@@ -144,7 +144,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_HoverShowsTheSlotsDetailSpriteAndNothingForAMissingOne()
+        public void HoverShowsTheSlotsDetailSpriteAndNothingForAMissingOne()
         {
             Open();
             Assert.Contains("preview 3_1", Do("enter Page3"));
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_DetailViewStopsNavigationUntilItsBackButton()
+        public void DetailViewStopsNavigationUntilItsBackButton()
         {
             Open();
             Assert.Contains("detail off", Do("click Page4"));
@@ -162,7 +162,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_TheDemoEndsInTheBuyBoxUntilClosed()
+        public void TheDemoEndsInTheBuyBoxUntilClosed()
         {
             Open();
             Assert.Equal(4, Revista.pages.Count);
@@ -174,7 +174,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_PaidKeepsEverySpreadAndNeverReachesTheDemo()
+        public void PaidKeepsEverySpreadAndNeverReachesTheDemo()
         {
             Paid(() =>
             {
@@ -185,7 +185,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_LoadContentPageOpensAPageAndReachesTheDemoPastTheEnd()
+        public void LoadContentPageOpensAPageAndReachesTheDemoPastTheEnd()
         {
             Open();
             int reached = 0;
@@ -198,7 +198,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_AreasShowTheirSpritesAndLockWhileOneIsOpen()
+        public void AreasShowTheirSpritesAndLockWhileOneIsOpen()
         {
             Open();
             Assert.Contains("areas Map Portrait", Do("click Next"));
@@ -213,7 +213,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_AreasAreReplacedOnAPageChangeAndUnlockedWhenTheBuyBoxCloses()
+        public void AreasAreReplacedOnAPageChangeAndUnlockedWhenTheBuyBoxCloses()
         {
             Open();
             Do("click Next", "click NextButton", "click PrevButton");
@@ -225,7 +225,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_J13_DocumentaryPlaysAndTheMagazineReturnsToItsPageOnce()
+        public void DocumentaryPlaysAndTheMagazineReturnsToItsPageOnce()
         {
             Open();
             Assert.Contains("documentaries none", Magazine.Screen());
@@ -239,7 +239,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_BuyBoxResolverStopsWithItsMessage()
+        public void BuyBoxResolverStopsWithItsMessage()
         {
             Exception stopped = Assert.Throws<Exception>(() => new GameObject().AddComponent<BuyBoxResolver>());
             Assert.StartsWith("BuyBoxResolver is present in the scene.", stopped.Message);
