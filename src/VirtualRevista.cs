@@ -240,9 +240,8 @@ namespace SelbeRio.Interface.VirtualRevista
             if (direction != -1 && direction != 1)
                 throw new Exception("Valid values for direction are -1 and 1!");
 
-            // minDiff holds the best candidate page itself, not a difference. It starts at the
-            // extreme for the direction, so the first match always wins.
-            int minDiff = (direction == 1) ? int.MaxValue : int.MinValue;
+            // The target starts at the extreme for the direction, so the first match always wins.
+            int targetPage = (direction == 1) ? int.MaxValue : int.MinValue;
             bool found = false;
             for (int i = 0; i < chapterPageNumbers.Length; i++)
             {
@@ -251,24 +250,24 @@ namespace SelbeRio.Interface.VirtualRevista
                 // page 12, forward gives 20 and back gives 10.
                 if (direction == 1)
                 {
-                    //if one chapter higher and the diff is lower than last diff then it is the new targer
-                    if (chapterPageNumbers[i] > CurrentPageNumber && chapterPageNumbers[i] < minDiff)
+                    // A chapter page above the current one and below the last target is the new target
+                    if (chapterPageNumbers[i] > CurrentPageNumber && chapterPageNumbers[i] < targetPage)
                     {
-                        minDiff = chapterPageNumbers[i];
+                        targetPage = chapterPageNumbers[i];
                         found = true;
                     }
                 }
-                else if (chapterPageNumbers[i] < CurrentPageNumber && chapterPageNumbers[i] > minDiff)
+                else if (chapterPageNumbers[i] < CurrentPageNumber && chapterPageNumbers[i] > targetPage)
                 {
-                    //if one chapter lower and the diff is higher (because it is negative) than last diff then it is the new targer
-                    minDiff = chapterPageNumbers[i];
+                    // A chapter page below the current one and above the last target is the new target
+                    targetPage = chapterPageNumbers[i];
                     found = true;
                 }
             }
 
             // At the first or last chapter nothing is found, and the page stays the same.
             if (found)
-                LoadPage(minDiff);
+                LoadPage(targetPage);
 
         }
 
