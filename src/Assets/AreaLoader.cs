@@ -6,7 +6,6 @@ using SelbeRio.Interface.Utils;
 using SelbeRio.Interface.Video;
 using SelbeRio.Interface.VirtualRevista.Areas;
 using SelbeRio.Interface.VirtualRevista.Areas.Metadata;
-using SelbeRio.Interface.VirtualRevista.Assets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -82,7 +81,7 @@ namespace SelbeRio.Interface.VirtualRevista.Assets
 
                 string documentarUrl = GetPageDocumentaries(revista.CurrentPageNumber)[documentarIndex];
                 Debug.Log("Loading documentary: "+documentarUrl);
-                MovieConfig.Create(documentarUrl + ".mp4", SceneManager.GetActiveScene().name, SceneManager.GetActiveScene().name, false, true, true, false, false, default(MovieConfig.MovieType), false);
+                MovieConfig.Create(documentarUrl + ".mp4", SceneManager.GetActiveScene().name, SceneManager.GetActiveScene().name, false, true, true, false, false, MovieConfig.MovieType.Local, false);
                 Navigation.Navigator.getInstance().LoadLevel("VideoPlayer");
             }
         }
